@@ -55,9 +55,6 @@ namespace UnityEngine.PerformanceTesting
 
         public void InitializeMeasurements<T>(T monoBehaviour) where T : MonoBehaviour
         {
-            // Stored before the state check, so a rejected second Start still replaces the object
-            // used for cleanup.
-            m_MonoBehaviour = monoBehaviour;
             // Attributes are read from the compile-time type T, not from the runtime type of the
             // instance.
             var testType = typeof(T);
@@ -65,6 +62,8 @@ namespace UnityEngine.PerformanceTesting
             if (m_State == State.Started) {
                 throw new InvalidPerformanceTestState("PerformanceTest already started");
             }
+
+            m_MonoBehaviour = monoBehaviour;
             
             var attribute = Attribute.GetCustomAttribute(testType,
                 typeof(PerformanceTestAttribute)) as PerformanceTestAttribute;

@@ -60,8 +60,16 @@ namespace UnityEngine.PerformanceTesting.Tests
         {
             Assert.Throws<NotPerformanceTestException>(() => PerformanceTest.Start(new GameObject().AddComponent<PlainScript>()));
 
-            PerformanceTest.Start(m_Script);
+            var gameObject = new GameObject();
+            PerformanceTest.Start(gameObject.AddComponent<FrameScript>());
             Assert.Throws<InvalidPerformanceTestState>(() => PerformanceTest.Start(m_Script));
+            PerformanceTest.End();
+
+            // The rejected Start must not keep End from removing the first test's frame measurement.
+            PerformanceTest.Start(m_Script);
+            gameObject.SendMessage("Update");
+            gameObject.SendMessage("Update");
+            Assert.Empty(PerformanceTest.GetRecordedSamples());
         }
 
         [Fact]
