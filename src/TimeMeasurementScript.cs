@@ -23,12 +23,12 @@ namespace UnityEngine.PerformanceTesting
         void Update()
         {
             const string measurementTotalTime = "TotalTime";
-            const string measurementTimeSinceStart = "FrameTime";
+            const string measurementFrameTime = "FrameTime";
             const string measurementFrameNumber = "FrameNumber";
 
             // Set each frame before recording, so a FrameTime sample is labelled with the frame
             // where its interval ends.
-            PerformanceTest.SetContextForTimer(measurementTimeSinceStart, measurementFrameNumber, m_CurrentFrame.ToString());
+            PerformanceTest.SetContextForTimer(measurementFrameTime, measurementFrameNumber, m_CurrentFrame.ToString());
             
             // Frame 0 starts both timers; frames 1 to FrameCount each record one FrameTime sample.
             if (m_CurrentFrame <= m_FrameCount)
@@ -36,12 +36,12 @@ namespace UnityEngine.PerformanceTesting
                 if (!m_MeasurementStarted)
                 {
                     PerformanceTest.StartTimer(measurementTotalTime);
-                    PerformanceTest.StartTimer(measurementTimeSinceStart);
+                    PerformanceTest.StartTimer(measurementFrameTime);
                     m_MeasurementStarted = true;
                 }
                 else
                 {
-                    PerformanceTest.RecordElapsedTime(measurementTimeSinceStart);
+                    PerformanceTest.RecordElapsedTime(measurementFrameTime);
                 }
             }
 
