@@ -222,7 +222,7 @@ namespace UnityEngine.PerformanceTesting
 
                 // The heading uses only the first sample's context name, even if later samples
                 // differ.
-                var context = Samples[sampleGroupName].ToArray()[0].ContextName;
+                var context = Samples[sampleGroupName][0].ContextName;
                 if (context != null)
                 {
                     res += sampleGroupName + " [" + context + ": value]: ";
